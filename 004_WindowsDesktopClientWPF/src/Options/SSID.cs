@@ -1,0 +1,62 @@
+using LoggerLibrary;
+using System;
+using System.IO;
+using System.Net;
+using System.Xml.Linq;
+using System.Windows;
+using WindowsDesktopClientWPF.Properties;
+using Utilities;
+
+namespace WindowsDesktopClientWPF.Options
+{
+    public class SSID
+    {
+
+        private const string SERVER_DETAILS_URL = "https://ssd.vendor.example/ssdserver/getServerDetails?id=";
+
+        public static bool ProcessSiteID(string siteID, SwivelSettings swivelSettings)
+        {
+            LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogDebug("Processing SSID information");
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            WebRequest request = WebRequest.Create(SERVER_DETAILS_URL + siteID);
+            if (!string.IsNullOrEmpty(swivelSettings.HttpProxy))
+            {
+                request.Proxy = new WebProxy(swivelSettings.HttpProxy);
+            }
+
+            swivelSettings.SiteId = siteID;
+
+            try
+            {
+                Stream responseStream = request.GetResponse().GetResponseStream();
+
+                if (responseStream != null)
+                {
+                    XElement responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
+
+                    XElement securityStringElement = responseElement?.Element("SSDetails");
+
+                    if (securityStringElement != null)
+                    {
+                        swivelSettings.Server = securityStringElement.Element("hostname")?.Value;
+                        swivelSettings.Port = securityStringElement.Element("port")?.Value;
+                        swivelSettings.Context = securityStringElement.Element("connectionType")?.Value;
+                        swivelSettings.SSL = securityStringElement.Element("usingSSL")?.Value == "YES";
+                        swivelSettings.PushSupport = securityStringElement.Element("pushSupport")?.Value == "YES";
+                        swivelSettings.LocalMode = securityStringElement.Element("local")?.Value == "YES";
+                        swivelSettings.AllowPin = securityStringElement.Element("pin")?.Value == "YES";
+                        swivelSettings.UseOath = securityStringElement.Element("oath")?.Value == "YES";
+                        swivelSettings.Update();
+                    }
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Unable to process information from the SSID server.\n Exception : " + e);
+                MessageBox.Show(Taskbar.GetTaskbar(), Resources.SSID_Error_Loading_Settings);
+                return false;
+            }
+        }       
+    }
+}

@@ -1,0 +1,456 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.XPath;
+
+namespace SavingLibrary
+{
+    public class SettingsManager
+    {
+        Dictionary<string, SaveObject> list;
+        string path;
+
+        public SettingsManager(string fullFilePath)
+        {
+            list = new Dictionary<string, SaveObject>();
+            // The ".xml" extension is always appended, so callers pass the path without it.
+            path = fullFilePath + ".xml";
+            checkFileExists();
+        }
+
+        private void checkFileExists()
+        {
+            // The folder is created before the file check because Save and Load both assume the
+            // file exists.
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            if (!File.Exists(path))
+            {
+                // A new file holds only an empty "config" root, so the first Save has a root to
+                // add settings to.
+                XDocument config = new XDocument(
+                    new XElement("config")
+                );
+                config.Save(path);
+            }
+        }
+
+        /// <summary>
+        /// Each Add method throws when the key is already registered; the Edit methods are the way
+        /// to change an existing entry.
+        /// </summary>
+        public void AddInt(string key, int value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            // The text is produced with the current culture, and Get parses it with the current
+            // culture as well, so both sides must run under the same culture.
+            string val = value.ToString();
+            SaveObject tempObj = new SaveObject(val, "int");
+            list.Add(key, tempObj);
+        }
+
+        public void AddBool(string key, bool value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            string val = value.ToString();
+            SaveObject tempObj = new SaveObject(val, "bool");
+            list.Add(key, tempObj);
+        }
+
+        public void AddString(string key, string value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            string val = value;
+            SaveObject tempObj = new SaveObject(val, "string");
+            list.Add(key, tempObj);
+        }
+
+        public void AddDateTime(string key, DateTime value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            string val = value.ToString();
+            SaveObject tempObj = new SaveObject(val, "DateTime");
+            list.Add(key, tempObj);
+        }
+
+        public void AddDouble(string key, double value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            string val = value.ToString();
+            SaveObject tempObj = new SaveObject(val, "double");
+            list.Add(key, tempObj);
+        }
+
+        public void AddIntArray(string key, int[] value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            // Elements are joined with "%£*", so {1, 2, 3} becomes "1%£*2%£*3", and Get splits on
+            // that same marker.
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = new SaveObject(val, "intArray");
+            list.Add(key, tempObj);
+        }
+
+        public void AddBoolArray(string key, bool[] value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = new SaveObject(val, "boolArray");
+            list.Add(key, tempObj);
+        }
+
+        public void AddStringArray(string key, string[] value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            // Unlike the other lists, string elements may be empty, and Get keeps those empty
+            // entries when it splits.
+            string val = string.Join("%£*", value);
+            SaveObject tempObj = new SaveObject(val, "stringArray");
+            list.Add(key, tempObj);
+        }
+
+        public void AddDateTimeArray(string key, DateTime[] value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = new SaveObject(val, "DateTimeArray");
+            list.Add(key, tempObj);
+        }
+
+        public void AddDoubleArray(string key, double[] value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = new SaveObject(val, "doubleArray");
+            list.Add(key, tempObj);
+        }
+
+
+        public void AddDictionary(string key, Dictionary<string, string> value)
+        {
+            if (list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
+            }
+
+            // Each pair is written as "key=value", so {a:1, b:2} becomes "a=1%£*b=2", and Get
+            // splits each part on '=' to rebuild the pair.
+            string val = string.Join("%£*", value.Select(x => x.Key + "=" + x.Value));
+            SaveObject tempObj = new SaveObject(val, "stringDictionary");
+            list.Add(key, tempObj);
+        }
+
+        /// <summary>
+        /// Each Edit method throws when the key is unknown, and it replaces both the value and the
+        /// type tag, so a key can change type.
+        /// </summary>
+        public void EditInt(string key, int value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = value.ToString();
+            // SaveObject is a class, so the fields are changed in place and the assignment back
+            // stores the same reference.
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "int";
+            list[key] = tempObj;
+        }
+
+        public void EditBool(string key, bool value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = value.ToString();
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "bool";
+            list[key] = tempObj;
+        }
+
+        public void EditString(string key, string value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = value;
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "string";
+            list[key] = tempObj;
+        }
+
+        public void EditDateTime(string key, DateTime value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = value.ToString();
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "DateTime";
+            list[key] = tempObj;
+        }
+
+        public void EditDouble(string key, double value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = value.ToString();
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "double";
+            list[key] = tempObj;
+        }
+
+        public void EditIntArray(string key, int[] value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "intArray";
+            list[key] = tempObj;
+        }
+
+        public void EditBoolArray(string key, bool[] value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "boolArray";
+            list[key] = tempObj;
+        }
+
+        public void EditStringArray(string key, string[] value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = string.Join("%£*", value);
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "stringArray";
+            list[key] = tempObj;
+        }
+
+        public void EditDateTimeArray(string key, DateTime[] value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "DateTimeArray";
+            list[key] = tempObj;
+        }
+
+        public void EditDoubleArray(string key, double[] value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = string.Join("%£*", value).ToString();
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "doubleArray";
+            list[key] = tempObj;
+        }
+
+        public void EditDictionary(string key, Dictionary<string, string> value)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+
+            string val = string.Join("%£*", value.Select(x => x.Key + "=" + x.Value));
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            tempObj.type = "stringDictionary";
+            list[key] = tempObj;
+        }
+
+        /// <summary>
+        /// Only the value is replaced; the type tag stays as set by Add or Edit, so the text from
+        /// the file is parsed as that type.
+        /// </summary>
+        private void LoadItem(string key, string newValue)
+        {
+            string val = newValue;
+            SaveObject tempObj = list[key];
+            tempObj.value = val;
+            list[key] = tempObj;
+        }
+
+
+        /// <summary>
+        /// Callers cast the result to the type that was added. Conversion errors from bad stored
+        /// text surface here rather than at Load.
+        /// </summary>
+        public object Get(string key)
+        {
+            if (!list.ContainsKey(key))
+            {
+                throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
+            }
+            SaveObject objGet = list[key];
+            switch (objGet.type)
+            {
+                case "int":
+                    return Convert.ToInt32(objGet.value);
+                case "bool":
+                    return Convert.ToBoolean(objGet.value);
+                case "string":
+                    return objGet.value;
+                case "DateTime":
+                    return Convert.ToDateTime(objGet.value);
+                case "double":
+                    return Convert.ToDouble(objGet.value);
+                case "intArray":
+                    // RemoveEmptyEntries turns an empty stored string into an empty array rather
+                    // than failing to parse it.
+                    return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), int.Parse);
+                case "boolArray":
+                    return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), bool.Parse);
+                case "stringArray":
+                    // None keeps empty elements, so an empty stored string comes back as one empty
+                    // string, not an empty array.
+                    return objGet.value.Split(new[] { "%£*" }, StringSplitOptions.None);
+                case "DateTimeArray":
+                    return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), DateTime.Parse);
+                case "doubleArray":
+                    return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), double.Parse);
+                case "stringDictionary":
+                    string[] test = objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries);
+                    // split[0] and split[1] take the text before and after the first '='; anything
+                    // after a second '=' is dropped, and a duplicate key throws in ToDictionary.
+                    return test.Select(part => part.Split('='))
+                               .ToDictionary(split => split[0], split => split[1]);
+            }
+
+            // Reached only when the type tag matches none of the cases above.
+            return null;
+        }
+
+        /// <summary>
+        /// The file is merged, not overwritten: settings already in it that are not registered here
+        /// are kept unchanged.
+        /// </summary>
+        public void Save()
+        {
+            XDocument load = XDocument.Load(path);
+            XElement config = load.Root;
+            foreach (var dictItem in list)
+            {
+                // Settings are matched by their "key" attribute, and the first match is the one
+                // updated.
+                XElement sett = config.Descendants("setting").FirstOrDefault(e => (string)e.Attribute("key") == dictItem.Key);
+                // Keys that are not yet in the file are appended as new "setting" elements under
+                // the root.
+                if (sett == null)
+                {
+                    sett = new XElement("setting");
+                    sett.SetAttributeValue("key", dictItem.Key);
+                    sett.SetAttributeValue("value", dictItem.Value.value);
+                    config.Add(sett);
+                }
+                else
+                {
+                    sett.SetAttributeValue("value", dictItem.Value.value);
+                }
+            }
+
+            load.Save(path);
+        }
+
+        /// <summary>
+        /// Only keys that were registered with Add beforehand are read back, because the type tag
+        /// lives in memory and not in the file.
+        /// </summary>
+        public void Load()
+        {
+            XDocument load = XDocument.Load(path);
+            XElement config = load.Root;
+            // Every direct child of the root must carry both "key" and "value" attributes; if
+            // either is missing, reading .Value throws.
+            foreach (XElement element in config.Elements())
+            {
+                if (list.ContainsKey(element.Attribute("key").Value))
+                {
+                    LoadItem(element.Attribute("key").Value, element.Attribute("value").Value);
+                }
+            }
+        }
+    }
+}
