@@ -355,10 +355,10 @@ namespace SavingLibrary
 
 
         /// <summary>
-        /// Callers cast the result to the type that was added. Conversion errors from bad stored
-        /// text surface here rather than at Load.
+        /// Callers take the result as the type that was added; it is dynamic, so no cast is
+        /// written. Conversion errors from bad stored text surface here rather than at Load.
         /// </summary>
-        public object Get(string key)
+        public dynamic Get(string key)
         {
             if (!list.ContainsKey(key))
             {
