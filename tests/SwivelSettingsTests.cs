@@ -36,12 +36,14 @@ namespace LibraryTests
         {
             settings.Username = "alice";
             settings.OtpLength = 8;
+            settings.HttpProxy = "http://proxy.test:3128";
             settings.Update();
 
             var stored = XDocument.Load(SettingsFile).Root.Elements("setting")
                 .ToDictionary(e => (string)e.Attribute("key"), e => (string)e.Attribute("value"));
             Assert.Equal("alice", stored[SwivelSettings.USERNAME]);
             Assert.Equal("8", stored[SwivelSettings.OTP_LENGTH]);
+            Assert.Equal("http://proxy.test:3128", stored[SwivelSettings.HTTP_PROXY]);
         }
 
         [Fact]

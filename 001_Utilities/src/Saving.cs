@@ -55,6 +55,8 @@ namespace Utilities
                 settingsManager.AddBool("UserEnabledPinPad", true);
 
                 settingsManager.AddString("Username", "");
+                settingsManager.AddString("HttpProxy", "");
+                settingsManager.AddString("SiteId", "");
                 settingsManager.AddString("XMPPHostName", "localhost");
 
                 settingsManager.AddBool("SSL", false);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -36,6 +37,8 @@ namespace Utilities
         private const string SUPPORT_EMAIL_ADDRESS = "supportEmailAddress";
 
         public const string USERNAME = "Username";
+        public const string HTTP_PROXY = "HttpProxy";
+        public const string SITE_ID = "SiteId";
         public const string PROVISIONED = "Provisioned";
         public const string PROVISION_STRING = "ProvisionString";
         public const string TLS_PROTOCOL = "Protocol";
@@ -280,6 +283,23 @@ namespace Utilities
             get { return settingsManager.Get(USERNAME); }
             set { settingsManager.EditString(USERNAME, value); }
         }
+
+        public string HttpProxy
+        {
+            get { return settingsManager.Get(HTTP_PROXY); }
+            set { settingsManager.EditString(HTTP_PROXY, value); }
+        }
+
+        public string SiteId
+        {
+            get { return settingsManager.Get(SITE_ID); }
+            set { settingsManager.EditString(SITE_ID, value); }
+        }
+
+        /// <summary>
+        /// A new random id on every read; it is not stored.
+        /// </summary>
+        public string NewProvisionId => Guid.NewGuid().ToString();
 
         public string Server
         {
