@@ -50,7 +50,7 @@ namespace WindowsDesktopClientWPF
 								// Application already started so this is simply a provisioning command
 								if (!string.IsNullOrEmpty(message))
 								{
-										if (MessageBox.Show(Resources.Program_Provision_Question_Body, Resources.Program_Provision_Question_Title, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+										if (MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Question_Body, WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Question_Title, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
 										{
 												message = GetProvisionXml(message);
 												if (!string.IsNullOrEmpty(message))
@@ -68,7 +68,7 @@ namespace WindowsDesktopClientWPF
 						// This is a provisioning command so process it
 						if (!string.IsNullOrEmpty(message))
 						{
-								if (MessageBox.Show(Resources.Program_Provision_Question_Body, Resources.Program_Provision_Question_Title, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+								if (MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Question_Body, WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Question_Title, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
 								{
 										Provision(message);
 								}
@@ -93,7 +93,7 @@ namespace WindowsDesktopClientWPF
 						var ss = s.Split('/');
 						if (ss.Length != 4)
 						{
-								MessageBox.Show(Resources.Program_Error_InvalidURL);
+								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Error_InvalidURL);
 								return;
 						}
 						var provisionOpCode = ss[0];
@@ -131,7 +131,7 @@ namespace WindowsDesktopClientWPF
 						var length = ss.Length;
 						if (length < 4)
 						{
-								MessageBox.Show(Resources.Program_Error_InvalidURL);
+								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Error_InvalidURL);
 								return "";
 						}
 						var provisionOpCode = ss[length - 4];
@@ -156,15 +156,15 @@ namespace WindowsDesktopClientWPF
 						}
 						catch (TimeoutException)
 						{
-								MessageBox.Show(Resources.Program_Provision_Failed_RestartOrManual);
+								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Failed_RestartOrManual);
 						}
 						catch (UnauthorizedAccessException)
 						{
-								MessageBox.Show(Resources.Program_Provision_Failed_Admin);
+								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Failed_Admin);
 						}
 						catch (Exception)
 						{
-								MessageBox.Show(Resources.Program_Provision_Failed_RestartOrManual);
+								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Failed_RestartOrManual);
 						}
 				}
 

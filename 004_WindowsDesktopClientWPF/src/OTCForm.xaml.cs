@@ -43,12 +43,12 @@ namespace WindowsDesktopClientWPF
 
 				private void WindowLoaded(object sender, RoutedEventArgs e)
 				{
-						this.Title = Resources.OTCForm_Title;
-						btnNextOTC.Content = Resources.OTCForm_Button_Next;
-						btnPreviousOTC.Content = Resources.OTCForm_Button_Previous;
-						lOTC.Text = Resources.OTCForm_Label_OTC;
-						lSynced.Text = Resources.OTCForm_Label_Synced;
-						btnCopy.Content = Resources.OTCForm_Button_Copy;
+						this.Title = Properties.Resources.OTCForm_Title;
+						btnNextOTC.Content = Properties.Resources.OTCForm_Button_Next;
+						btnPreviousOTC.Content = Properties.Resources.OTCForm_Button_Previous;
+						lOTC.Text = Properties.Resources.OTCForm_Label_OTC;
+						lSynced.Text = Properties.Resources.OTCForm_Label_Synced;
+						btnCopy.Content = Properties.Resources.OTCForm_Button_Copy;
 						lGuide.Text = "1234567890";
 
 						ProcessPolicies();
@@ -57,7 +57,7 @@ namespace WindowsDesktopClientWPF
 						if (settings.UseOath)
 						{
 								btnPreviousOTC.Visibility = Visibility.Hidden;
-								btnNextOTC.Content = Resources.OTCForm_Button_Refresh;
+								btnNextOTC.Content = Properties.Resources.OTCForm_Button_Refresh;
 								CalculateOTC();
 						}
 						else if (syncIndex)

@@ -22,9 +22,9 @@ namespace WindowsDesktopClientWPF
 				{
 						InitializeComponent();
 
-						txtTitle.Text = Resources.Push_Title;
-						btnNo.Content = Resources.Push_Button_No;
-						btnYes.Content = Resources.Push_Button_Yes;
+						txtTitle.Text = Properties.Resources.Push_Title;
+						btnNo.Content = Properties.Resources.Push_Button_No;
+						btnYes.Content = Properties.Resources.Push_Button_Yes;
 
 						txtMessage.Text = message;
 						confKey = confKeyIn;
@@ -46,7 +46,7 @@ namespace WindowsDesktopClientWPF
 						}
 						catch
 						{
-								MessageBox.Show(Resources.Push_Error_CoreNotFound);
+								MessageBox.Show(Properties.Resources.Push_Error_CoreNotFound);
 						}
 						Close();
 				}
@@ -61,7 +61,7 @@ namespace WindowsDesktopClientWPF
 						}
 						catch
 						{
-								MessageBox.Show(Resources.Push_Error_CoreNotFound);
+								MessageBox.Show(Properties.Resources.Push_Error_CoreNotFound);
 						}
 				}
 

@@ -16,10 +16,10 @@ namespace WindowsDesktopClientWPF.Options
         {
             InitializeComponent();
 
-            Title = Resources.PolicySettingsForm_Title;
-            lEnterPin.Text = Resources.PolicySettingsForm_CheckBox_EnterPin;
-            lBrowseStrings.Text = Resources.PolicySettingsForm_CheckBox_BrowseStrings;
-            lNotifications.Text = Resources.PolicySettingsForm_CheckBox_Notifications;
+            Title = Properties.Resources.PolicySettingsForm_Title;
+            lEnterPin.Text = Properties.Resources.PolicySettingsForm_CheckBox_EnterPin;
+            lBrowseStrings.Text = Properties.Resources.PolicySettingsForm_CheckBox_BrowseStrings;
+            lNotifications.Text = Properties.Resources.PolicySettingsForm_CheckBox_Notifications;
 
             cbEnterPin.IsChecked = settings.PinPadEnabled;
             cbNotifications.IsChecked = settings.PushSupport;

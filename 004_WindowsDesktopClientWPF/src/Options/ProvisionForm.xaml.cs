@@ -17,12 +17,12 @@ namespace WindowsDesktopClientWPF.Options
         {
             InitializeComponent();
 
-            Title = Resources.ProvisionForm_Title;
-            lUsername.Text = Resources.ProvisionForm_Label_Username;
-            lProvisionCode.Text = Resources.ProvisionForm_Label_ProvisionCode;
+            Title = Properties.Resources.ProvisionForm_Title;
+            lUsername.Text = Properties.Resources.ProvisionForm_Label_Username;
+            lProvisionCode.Text = Properties.Resources.ProvisionForm_Label_ProvisionCode;
 
-            btnProvision.Content = Resources.ProvisionForm_Button_Provision;
-            btnCancel.Content = Resources.ProvisionForm_Button_Cancel;
+            btnProvision.Content = Properties.Resources.ProvisionForm_Button_Provision;
+            btnCancel.Content = Properties.Resources.ProvisionForm_Button_Cancel;
         }
 
         private void BtnProvisionClick(object sender, RoutedEventArgs e)
@@ -34,7 +34,7 @@ namespace WindowsDesktopClientWPF.Options
 
             if (String.IsNullOrEmpty(username) || String.IsNullOrEmpty(provisionCode))
             {
-                MessageBox.Show(Resources.Provisionform_Error_Missing);
+                MessageBox.Show(Properties.Resources.Provisionform_Error_Missing);
                 Mouse.OverrideCursor = Cursors.Arrow;
                 return;
             }
