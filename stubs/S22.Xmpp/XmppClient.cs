@@ -29,6 +29,9 @@ namespace S22.Xmpp.Client
         private readonly int port;
         private readonly bool tls;
         private readonly RemoteCertificateValidationCallback validate;
+        // Message is raised on the context of the thread that created the client (the UI thread,
+        // in the program), so that its handlers may open windows; with none, on the reader thread.
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
 
         private TcpClient tcpClient;
         private Stream stream;
@@ -138,7 +141,15 @@ namespace S22.Xmpp.Client
                     var body = stanza.Element(XName.Get("body", ClientNamespace));
                     if (stanza.Name == XName.Get("message", ClientNamespace) && body != null)
                     {
-                        Message?.Invoke(this, new MessageEventArgs(new Im.Message(body.Value)));
+                        var args = new MessageEventArgs(new Im.Message(body.Value));
+                        if (context == null)
+                        {
+                            Message?.Invoke(this, args);
+                        }
+                        else
+                        {
+                            context.Post(state => Message?.Invoke(this, args), null);
+                        }
                     }
                 }
             }
