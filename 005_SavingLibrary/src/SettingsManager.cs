@@ -355,8 +355,8 @@ namespace SavingLibrary
 
 
         /// <summary>
-        /// Callers take the result as the type that was added; it is dynamic, so no cast is
-        /// written. Conversion errors from bad stored text surface here rather than at Load.
+        /// Callers take the result as the type that was added; it is dynamic, so that conversion
+        /// is made at run time. Conversion errors from bad stored text surface here rather than at Load.
         /// </summary>
         public dynamic Get(string key)
         {
