@@ -59,11 +59,12 @@ namespace LoggerLibrary
         }
 
         /// <summary>
-        /// The timer is not stopped here, so it may still fire after Dispose and find an empty
-        /// queue.
+        /// The timer is released here, so it does not fire after Dispose.
         /// </summary>
         public void Dispose()
         {
+            queueHandler.Dispose();
+
             // wait until no other thread is accessing the queue
             lock (MessageQueue)
             {
@@ -87,11 +88,11 @@ namespace LoggerLibrary
                 when = MessageQueue.Peek().When;
 
                 // make sure the directory exists
-                if (!Directory.Exists(Path.GetDirectoryName(Location)))
+                if (!Directory.Exists(Location))
                 {
                     try
                     {
-                        Directory.CreateDirectory(Path.GetDirectoryName(Location));
+                        Directory.CreateDirectory(Location);
                     }
                     catch
                     {
@@ -116,8 +117,8 @@ namespace LoggerLibrary
                         // get the timestamp of the log entry
                         when = data.When;
 
-                        // format the log entry
-                        string message = string.Format("{0:00}:{1:00}:{2:00} - {3} - {4}\n", when.Hour, when.Minute, when.Second, data.Level, string.Format(data.Message, data.Args));
+                        // format the log entry; a message logged without arguments is written as it is
+                        string message = string.Format("{0:00}:{1:00}:{2:00} - {3} - {4}\n", when.Hour, when.Minute, when.Second, data.Level, data.Args?.Length > 0 ? string.Format(data.Message, data.Args) : data.Message);
 
                         // write the log entry to the log file
                         file.Write(message);

@@ -67,8 +67,9 @@ namespace LoggerLibrary
 
         public void Dispose()
         {
-            // Dispose writes the pending messages on the calling thread and leaves the timer as it
-            // is.
+            // The timer is released first, so it does not fire again once the pending messages are
+            // written on the calling thread.
+            logTimer.Dispose();
             WriteMessages();
         }
 
@@ -107,7 +108,9 @@ namespace LoggerLibrary
                     LogData logData;
                     if (!loggingQueue.TryDequeue(out logData))
                         continue;
-                    var message = $"{logData.When:s} - {logData.Level} - {string.Format(logData.Message, logData.Args)}\n";
+                    // A message logged without arguments is written as it is, braces and all.
+                    var text = logData.Args?.Length > 0 ? string.Format(logData.Message, logData.Args) : logData.Message;
+                    var message = $"{logData.When:s} - {logData.Level} - {text}\n";
                     s.Write(message);
                     s.Write(Environment.NewLine);
                 }
