@@ -78,6 +78,28 @@ namespace LibraryTests
         }
 
         [Fact]
+        public void ABareFileNameAndANullStringAreSavedAndLoaded()
+        {
+            // A bare file name lies in the current folder.
+            var bare = "config-" + Guid.NewGuid().ToString("N");
+            try
+            {
+                var saved = new SettingsManager(bare);
+                saved.AddString("cleared", null);
+                saved.Save();
+
+                var loaded = new SettingsManager(bare);
+                loaded.AddString("cleared", "default");
+                loaded.Load();
+                Assert.Null((string)loaded.Get("cleared"));
+            }
+            finally
+            {
+                File.Delete(bare + ".xml");
+            }
+        }
+
+        [Fact]
         public void ADuplicateAddOrAnUnknownKeyThrowsWithTheResourceText()
         {
             var manager = new SettingsManager(path);

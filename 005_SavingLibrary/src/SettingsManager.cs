@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -23,8 +24,8 @@ namespace SavingLibrary
         private void checkFileExists()
         {
             // The folder is created before the file check because Save and Load both assume the
-            // file exists.
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            // file exists. A bare file name lies in the current folder.
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             if (!File.Exists(path))
             {
                 // A new file holds only an empty "config" root, so the first Save has a root to
@@ -85,7 +86,8 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = value.ToString();
+            // The round-trip format keeps fractions of a second and the kind.
+            string val = value.ToString("o");
             SaveObject tempObj = new SaveObject(val, "DateTime");
             list.Add(key, tempObj);
         }
@@ -149,7 +151,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = string.Join("%£*", value).ToString();
+            string val = string.Join("%£*", value.Select(x => x.ToString("o")));
             SaveObject tempObj = new SaveObject(val, "DateTimeArray");
             list.Add(key, tempObj);
         }
@@ -236,7 +238,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = value.ToString();
+            string val = value.ToString("o");
             SaveObject tempObj = list[key];
             tempObj.value = val;
             tempObj.type = "DateTime";
@@ -306,7 +308,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = string.Join("%£*", value).ToString();
+            string val = string.Join("%£*", value.Select(x => x.ToString("o")));
             SaveObject tempObj = list[key];
             tempObj.value = val;
             tempObj.type = "DateTimeArray";
@@ -374,7 +376,7 @@ namespace SavingLibrary
                 case "string":
                     return objGet.value;
                 case "DateTime":
-                    return Convert.ToDateTime(objGet.value);
+                    return DateTime.Parse(objGet.value, null, DateTimeStyles.RoundtripKind);
                 case "double":
                     return Convert.ToDouble(objGet.value);
                 case "intArray":
@@ -388,7 +390,7 @@ namespace SavingLibrary
                     // string, not an empty array.
                     return objGet.value.Split(new[] { "%£*" }, StringSplitOptions.None);
                 case "DateTimeArray":
-                    return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), DateTime.Parse);
+                    return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), x => DateTime.Parse(x, null, DateTimeStyles.RoundtripKind));
                 case "doubleArray":
                     return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), double.Parse);
                 case "stringDictionary":
@@ -442,13 +444,13 @@ namespace SavingLibrary
         {
             XDocument load = XDocument.Load(path);
             XElement config = load.Root;
-            // Every direct child of the root must carry both "key" and "value" attributes; if
-            // either is missing, reading .Value throws.
+            // Every direct child of the root must carry a "key" attribute; if it is missing, reading
+            // .Value throws. A missing "value" attribute, as Save leaves for a null string, loads as null.
             foreach (XElement element in config.Elements())
             {
                 if (list.ContainsKey(element.Attribute("key").Value))
                 {
-                    LoadItem(element.Attribute("key").Value, element.Attribute("value").Value);
+                    LoadItem(element.Attribute("key").Value, (string)element.Attribute("value"));
                 }
             }
         }
