@@ -29,10 +29,10 @@ namespace LibraryTests
         [Fact]
         public void LongCodesAreBuiltFromFiveDigitPieces()
         {
-            // Pieces are the last 5 digits of RFC 4226's counters 0, 1, 2 (event 0) and 2, 3, 4 (event 1).
+            // Pieces are the last 5 digits of RFC 4226's counters 0, 1, 2 (event 0) and 3, 4, 5 (event 1).
             var oath = new Oath(Rfc4226Seed, 12);
             Assert.Equal("552248708259", oath.GetOtp(0));
-            Assert.Equal("591526942938", oath.GetOtp(1));
+            Assert.Equal("694293831454", oath.GetOtp(1));
         }
 
         [Fact]

@@ -29,10 +29,9 @@ namespace Utilities
             else
             {
                 stringLength = LENGTH_FOR_LONG_STRINGS;
-                // Long codes are built from several pieces; e.g. length 12 gives (12 - 1) / 8 + 1
-                // = 2 pieces of 5 digits, which only fill 10 digits, so GetOtp keeps appending
-                // past numStrings until the length is reached.
-                numStrings = (otpLength - 1) / MAX_OATH_LENGTH + 1;
+                // Long codes are built from several pieces; e.g. length 12 gives (12 - 1) / 5 + 1
+                // = 3 pieces of 5 digits, so each event has event numbers of its own.
+                numStrings = (otpLength - 1) / LENGTH_FOR_LONG_STRINGS + 1;
             }
         }
 
@@ -149,7 +148,10 @@ namespace Utilities
             {
                 hmac = new HMACSHA1(seed);
             }
-            return hmac.ComputeHash(counter);
+            using (hmac)
+            {
+                return hmac.ComputeHash(counter);
+            }
         }
 
         private static byte[] StringToHex(string hexInputString)
