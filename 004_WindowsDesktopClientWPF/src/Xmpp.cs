@@ -5,6 +5,7 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Forms;
+using System.Xml;
 using System.Xml.Linq;
 using S22.Xmpp.Client;
 using S22.Xmpp.Im;
@@ -49,9 +50,11 @@ namespace WindowsDesktopClientWPF
 				return;
 			}
 
-			if (client != null && client.Connected)
+			// A client that failed or dropped its connection is closed too, and stops handling messages.
+			if (client != null)
 			{
 				LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogDebug("Disconnecting from Xmpp server");
+				client.Message -= MessageEvent;
 				client.Close();
 			}
 
@@ -83,7 +86,16 @@ namespace WindowsDesktopClientWPF
 			else
 			{
 				System.Console.WriteLine("Message received:" + sr.Message.Body);
-				var xd = XDocument.Parse(sr.Message.Body);
+				XDocument xd;
+				try
+				{
+					xd = XDocument.Parse(sr.Message.Body);
+				}
+				catch (XmlException exception)
+				{
+					LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Push message is not valid XML.\nException : " + exception);
+					return;
+				}
 				var swivelMessage = xd.Root;
 
 				if (swivelMessage != null)
@@ -92,19 +104,24 @@ namespace WindowsDesktopClientWPF
 					message = swivelMessage.Element("msg")?.Value;
 				}
 
-				currentRequest?.Dispatcher.Invoke(() => currentRequest.Close());
+				var request = currentRequest;
+				request?.Dispatcher.Invoke(() => request.Close());
 			}
 			push = new BackgroundWorker();
 			push.DoWork += PushDoWork;
 			push.RunWorkerCompleted += PushRunWorkerCompleted;
 			push.WorkerSupportsCancellation = true;
 
-			push.RunWorkerAsync();
+			// The worker starts on the UI thread, so that its completion builds the window there, and
+			// it carries this message's values, which the next message may overwrite meanwhile.
+			var values = new[] { message, configkey };
+			System.Windows.Application.Current.Dispatcher.Invoke(() => push.RunWorkerAsync(values));
 
 		}
 
 		private static void PushDoWork(object sender, DoWorkEventArgs e)
 		{
+			e.Result = e.Argument;
 		}
 
 		private static void PushRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -117,7 +134,8 @@ namespace WindowsDesktopClientWPF
 			else
 			{
 				// Build the modal windows
-				currentRequest = new Push(message, configkey);
+				var values = (string[])e.Result;
+				currentRequest = new Push(values[0], values[1]);
 				currentRequest.ShowDialog();
 			}
 		}

@@ -1,7 +1,7 @@
 // Stand-in for the XMPP client of the S22.Xmpp package, which is not served here: a small client
 // with only the members the program uses. It connects over TCP, opens the XMPP stream, upgrades it
-// with STARTTLS, signs in with SASL PLAIN, binds a resource, sends its presence and raises Message
-// for each message stanza that has a body.
+// with STARTTLS, signs in with SASL PLAIN, binds a resource, sends its presence and raises Message,
+// on its own reader thread, for each message stanza that has a body.
 using System;
 using System.IO;
 using System.Net.Security;
@@ -29,9 +29,6 @@ namespace S22.Xmpp.Client
         private readonly int port;
         private readonly bool tls;
         private readonly RemoteCertificateValidationCallback validate;
-        // Message is raised on the context of the thread that created the client (the UI thread,
-        // in the program), so that its handlers may open windows; with none, on the reader thread.
-        private readonly SynchronizationContext context = SynchronizationContext.Current;
 
         private TcpClient tcpClient;
         private Stream stream;
@@ -141,15 +138,7 @@ namespace S22.Xmpp.Client
                     var body = stanza.Element(XName.Get("body", ClientNamespace));
                     if (stanza.Name == XName.Get("message", ClientNamespace) && body != null)
                     {
-                        var args = new MessageEventArgs(new Im.Message(body.Value));
-                        if (context == null)
-                        {
-                            Message?.Invoke(this, args);
-                        }
-                        else
-                        {
-                            context.Post(state => Message?.Invoke(this, args), null);
-                        }
+                        Message?.Invoke(this, new MessageEventArgs(new Im.Message(body.Value)));
                     }
                 }
             }
