@@ -2,6 +2,7 @@
 
 using System;
 using System.IO.Pipes;
+using System.Security;
 using System.Text;
 using System.Threading;
 using System.Windows;
@@ -106,7 +107,15 @@ namespace WindowsDesktopClientWPF
 						{
 								if (base64)
 								{
-										username = Encoding.UTF8.GetString(Convert.FromBase64String(username));
+										try
+										{
+												username = Encoding.UTF8.GetString(Convert.FromBase64String(username));
+										}
+										catch (FormatException)
+										{
+												MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Error_InvalidURL);
+												return;
+										}
 										LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogDebug("Decoded username is " + username);
 								}
 								Provisioning.Instance.Provision(username, code, false);
@@ -140,30 +149,35 @@ namespace WindowsDesktopClientWPF
 						var siteId = ss[length - 3];
 						var username = ss[length - 2];
 						var code = ss[length - 1];
-						var provisionXml = "<ProvisionXML><UserName" + base64 + ">" + username + "</UserName><SiteID>" + siteId + "</SiteID><ProvisionCode>" + code + "</ProvisionCode></ProvisionXML>";
+						var provisionXml = "<ProvisionXML><UserName" + base64 + ">" + SecurityElement.Escape(username) + "</UserName><SiteID>" + SecurityElement.Escape(siteId) + "</SiteID><ProvisionCode>" + SecurityElement.Escape(code) + "</ProvisionCode></ProvisionXML>";
 						logger.LogDebug("Provision command = " + provisionXml);
 						return provisionXml;
 				}
 
 				private static void SendMessageToProgram(string message)
 				{
+						// On success AsyncSend disposes the client; on failure the catch that handles it does.
+						NamedPipeClientStream client = null;
 						try
 						{
-								var client = new NamedPipeClientStream(".", "WindowsDesktopClientProvisioningPipe", PipeDirection.Out, PipeOptions.Asynchronous);
+								client = new NamedPipeClientStream(".", "WindowsDesktopClientProvisioningPipe", PipeDirection.Out, PipeOptions.Asynchronous);
 								client.Connect(1000);
 								var messageBytes = Encoding.UTF8.GetBytes(message);
 								client.BeginWrite(messageBytes, 0, messageBytes.Length, AsyncSend, client);
 						}
 						catch (TimeoutException)
 						{
+								client?.Dispose();
 								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Failed_RestartOrManual);
 						}
 						catch (UnauthorizedAccessException)
 						{
+								client?.Dispose();
 								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Failed_Admin);
 						}
 						catch (Exception)
 						{
+								client?.Dispose();
 								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Provision_Failed_RestartOrManual);
 						}
 				}

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Windows;
@@ -236,10 +237,11 @@ namespace WindowsDesktopClientWPF
 				private void SyncWithCore(bool constructorCalled = false)
 				{
 						var result = GetIndexFromCore();
+						int index;
 
-						if (result == "false")
+						if (!Int32.TryParse(result, out index))
 						{
-								// Using Sync Index, Getting Index via Core Failed
+								// Using Sync Index, Getting Index via Core Failed ("false") or gave no number
 								// Check if called from constructor or button press
 								if (constructorCalled)
 								{
@@ -255,7 +257,7 @@ namespace WindowsDesktopClientWPF
 						else
 						{
 								// Check for OTC Change (This is also done in Core, but may not be an Sync Index Client)
-								if (settings.CurrentOtc == Int32.Parse(result))
+								if (settings.CurrentOtc == index)
 								{
 										// No OTC Change
 										if (!constructorCalled)
@@ -267,8 +269,8 @@ namespace WindowsDesktopClientWPF
 								{
 										// OTC Change 
 										// Increase Max OTC Reached to Current OTC
-										settings.CurrentOtc = Int32.Parse(result);
-										settings.MaxOtcReached = Int32.Parse(result);
+										settings.CurrentOtc = index;
+										settings.MaxOtcReached = index;
 										settings.Update();
 										// If Called via Constructor, return
 										if (constructorCalled)
@@ -293,17 +295,26 @@ namespace WindowsDesktopClientWPF
 						{
 								if (settings.AcceptSelfSignedCerts)
 								{
-										ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+										// Only a certificate whose chain cannot be trusted, as a self-signed one, is let through.
+										ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+												errors == SslPolicyErrors.None || errors == SslPolicyErrors.RemoteCertificateChainErrors;
+								}
+								else
+								{
+										ServicePointManager.ServerCertificateValidationCallback = null;
 								}
 								ServicePointManager.SecurityProtocol = settings.TlsProtocol;
 
-								var webResponse = WebRequest.Create(CreateSyncUrl()).GetResponse();
-								var stream = webResponse.GetResponseStream();
-
-								if (stream != null)
+								using (var webResponse = WebRequest.Create(CreateSyncUrl()).GetResponse())
+								using (var stream = webResponse.GetResponseStream())
 								{
-										var reader = new StreamReader(stream);
-										result = reader.ReadToEnd();
+										if (stream != null)
+										{
+												using (var reader = new StreamReader(stream))
+												{
+														result = reader.ReadToEnd();
+												}
+										}
 								}
 
 								lSynced.Visibility = Visibility.Visible;
@@ -323,7 +334,7 @@ namespace WindowsDesktopClientWPF
 						var sb = settings.SwivelUrl;
 						sb.Append("/TokenIndex");
 						sb.Append("?username=");
-						sb.Append(settings.Username);
+						sb.Append(WebUtility.UrlEncode(settings.Username));
 						return sb.ToString();
 				}
 

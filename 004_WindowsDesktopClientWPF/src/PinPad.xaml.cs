@@ -202,8 +202,8 @@ namespace WindowsDesktopClientWPF {
 		private void WindowTextInput(object sender, TextCompositionEventArgs e) {
 			//Check to see if the character detected is a number between 0-9.
 			if(new Regex("^[0-9]+$").IsMatch(e.Text)){
-				//Confirm the character detected is a number and add it to PIN.
-				txtPin.Password += e.Text;
+				//Confirm the character detected is a number and add it to PIN, at most 10 digits as on screen.
+				AddToPin(e.Text);
 			}
 
 			//Check to see if the character detected is a carriage return (a.k.a an ENTER key).

@@ -48,6 +48,10 @@ namespace WindowsDesktopClientWPF
 						{
 								MessageBox.Show(Properties.Resources.Push_Error_CoreNotFound);
 						}
+						finally
+						{
+								client.Dispose();
+						}
 						Close();
 				}
 
@@ -62,6 +66,10 @@ namespace WindowsDesktopClientWPF
 						catch
 						{
 								MessageBox.Show(Properties.Resources.Push_Error_CoreNotFound);
+						}
+						finally
+						{
+								client.Dispose();
 						}
 				}
 

@@ -284,10 +284,18 @@ namespace WindowsDesktopClientWPF {
 			myFont.Dispose();
 			myBrush.Dispose();
 			gra.Dispose();
-			// Font, brush and graphics are disposed before this line. The bitmap is still used
-			// here to make the icon.
-			notifyIcon.Icon = System.Drawing.Icon.FromHandle(bitmap.GetHicon());
+			// Font, brush and graphics are disposed before this line. The icon is a copy that owns
+			// its handle, so the bitmap's icon handle, the bitmap and the icon it replaces are freed.
+			var iconHandle = bitmap.GetHicon();
+			var oldIcon = notifyIcon.Icon;
+			notifyIcon.Icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(iconHandle).Clone();
+			oldIcon?.Dispose();
+			DestroyIcon(iconHandle);
+			bitmap.Dispose();
 		}
+
+		[System.Runtime.InteropServices.DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr handle);
 
 		#endregion
 

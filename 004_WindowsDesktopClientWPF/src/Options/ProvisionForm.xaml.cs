@@ -41,12 +41,22 @@ namespace WindowsDesktopClientWPF.Options
 
             btnProvision.IsEnabled = false;
             btnCancel.IsEnabled = false;
-            Provisioning.Instance.Provision(username, provisionCode);
-            btnProvision.IsEnabled = true;
-            btnCancel.IsEnabled = true;
+            try
+            {
+                Provisioning.Instance.Provision(username, provisionCode);
+            }
+            finally
+            {
+                btnProvision.IsEnabled = true;
+                btnCancel.IsEnabled = true;
+                Mouse.OverrideCursor = Cursors.Arrow;
+            }
             Taskbar.GetTaskbar().DisplayProvisionedSettings();
-            Mouse.OverrideCursor = Cursors.Arrow;
-            Close();
+            // A failed provisioning keeps the form open with what the user typed.
+            if (Utilities.SwivelSettings.Instance.Provisioned)
+            {
+                Close();
+            }
         }
         private void BtnCancelClick(object sender, RoutedEventArgs e)
         {

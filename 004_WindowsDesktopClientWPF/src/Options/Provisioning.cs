@@ -4,11 +4,13 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Security;
 using System.Runtime.CompilerServices;
+using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using WindowsDesktopClientWPF.Properties;
 using Utilities;
 using System.IO;
+using System.Xml;
 using System.Xml.Linq;
 using System.Linq;
 using System.Windows.Forms;
@@ -148,6 +150,10 @@ namespace WindowsDesktopClientWPF.Options
                     ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
                         errors == SslPolicyErrors.None || errors == SslPolicyErrors.RemoteCertificateChainErrors;
                 }
+                else
+                {
+                    ServicePointManager.ServerCertificateValidationCallback = null;
+                }
 
                 ServicePointManager.SecurityProtocol = settings.TlsProtocol;
                 WebRequest request = WebRequest.Create(provisionRequest);
@@ -173,18 +179,30 @@ namespace WindowsDesktopClientWPF.Options
                 return false;
             }
 
-            responseStream = response.GetResponseStream();
-
-            if (responseStream != null)
+            using (response)
+            using (responseStream = response.GetResponseStream())
             {
-                XElement responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
-
-                XElement resultElement = responseElement?.Element("Result");
-
-                if (resultElement != null && resultElement.Value == "PASS")
+                if (responseStream != null)
                 {
-                    provisionString = responseElement.Element("Id")?.Value;
-                    return true;
+                    XElement responseElement;
+                    try
+                    {
+                        responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
+                    }
+                    catch (XmlException e)
+                    {
+                        // An answer that is not XML fails the provisioning like a refusal.
+                        LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Invalid answer from the core.\nException : " + e);
+                        responseElement = null;
+                    }
+
+                    XElement resultElement = responseElement?.Element("Result");
+
+                    if (resultElement != null && resultElement.Value == "PASS")
+                    {
+                        provisionString = responseElement.Element("Id")?.Value;
+                        return true;
+                    }
                 }
             }
             provisionString = null;
@@ -201,6 +219,10 @@ namespace WindowsDesktopClientWPF.Options
             {
                 ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
                     errors == SslPolicyErrors.None || errors == SslPolicyErrors.RemoteCertificateChainErrors;
+            }
+            else
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
             }
 
             ServicePointManager.SecurityProtocol = settings.TlsProtocol;
@@ -220,55 +242,57 @@ namespace WindowsDesktopClientWPF.Options
 
             try
             {
-                Stream responseStream = request.GetResponse().GetResponseStream();
-
-                if (responseStream != null)
+                using (WebResponse response = request.GetResponse())
+                using (Stream responseStream = response.GetResponseStream())
                 {
-                    XElement responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
-
-                    if (responseElement != null)
+                    if (responseStream != null)
                     {
-                        XElement securityStringElement = responseElement.Element("SecurityStrings");
+                        XElement responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
 
-                        if (securityStringElement == null)
+                        if (responseElement != null)
                         {
-                            LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Gettings security strings failed");
-                            System.Windows.MessageBox.Show(Taskbar.GetTaskbar(), Resources.Provisioning_Error_String_Update);
-                            return;
-                        }
+                            XElement securityStringElement = responseElement.Element("SecurityStrings");
 
-                        string[] strs = securityStringElement.Value.Split(';');
-
-                        settings.Pinless = strs[0].Length < 10;
-
-                        for (int i = 0; i < strs.Length - 1; i++)
-                        {
-                            securityStrings.Add(strs[i] + "-" + i.ToString("00"));
-                        }
-
-                        Dictionary<string, string> policies = new Dictionary<string, string>();
-                        XElement policyElement = responseElement.Element("Policies");
-
-                        if (policyElement != null)
-                        {
-                            foreach (var element in policyElement.Elements())
+                            if (securityStringElement == null)
                             {
-                                var attr = element.Attribute("id");
-                                if (attr != null)
-                                    policies.Add(attr.Value, element.Value);
+                                LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Gettings security strings failed");
+                                System.Windows.MessageBox.Show(Taskbar.GetTaskbar(), Resources.Provisioning_Error_String_Update);
+                                return;
                             }
+
+                            string[] strs = securityStringElement.Value.Split(';');
+
+                            settings.Pinless = strs[0].Length < 10;
+
+                            for (int i = 0; i < strs.Length - 1; i++)
+                            {
+                                securityStrings.Add(strs[i] + "-" + i.ToString("00"));
+                            }
+
+                            Dictionary<string, string> policies = new Dictionary<string, string>();
+                            XElement policyElement = responseElement.Element("Policies");
+
+                            if (policyElement != null)
+                            {
+                                foreach (var element in policyElement.Elements())
+                                {
+                                    var attr = element.Attribute("id");
+                                    if (attr != null)
+                                        policies.Add(attr.Value, element.Value);
+                                }
+                            }
+
+                            settings.SetStrings(securityStrings);
+                            settings.SetPolicies(policies);
                         }
 
-                        settings.SetStrings(securityStrings);
-                        settings.SetPolicies(policies);
+                        //We don't know if the current OTC exists on the new strings. Just set it to unviewed, which reflects the most up to date OTC
+                        settings.CurrentOtc = -1;
+
+                        //We reset this value as well since the OTC position used may have changed.
+                        settings.MaxOtcReached = -1;
+                        settings.Update();
                     }
-
-                    //We don't know if the current OTC exists on the new strings. Just set it to unviewed, which reflects the most up to date OTC
-                    settings.CurrentOtc = -1;
-
-                    //We reset this value as well since the OTC position used may have changed.
-                    settings.MaxOtcReached = -1;
-                    settings.Update();
                 }
             }
             catch (Exception e)
@@ -285,14 +309,15 @@ namespace WindowsDesktopClientWPF.Options
             return request;
         }
 
+        // The value is escaped for the XML and then for the URL that carries it.
         private void AppendElement(StringBuilder request, string name, string value)
         {
-            request.Append("<" + name + ">" + value + "</" + name + ">");
+            request.Append("<" + name + ">" + WebUtility.UrlEncode(SecurityElement.Escape(value)) + "</" + name + ">");
         }
 
         private void AppendElement(StringBuilder request, string name, string value, string attributes)
         {
-            request.Append("<" + name + " " + attributes + ">" + value + "</" + name + ">");
+            request.Append("<" + name + " " + attributes + ">" + WebUtility.UrlEncode(SecurityElement.Escape(value)) + "</" + name + ">");
         }
 
         private void AppendAction(StringBuilder request, string action)
@@ -352,22 +377,37 @@ namespace WindowsDesktopClientWPF.Options
                 string userName = "";
                 string provisionCode = "";
                 bool base64 = false;
+                bool received = false;
 
                 string tempprovisionCode = await Task.Run(() =>
                 {
                     pipeServer.WaitForConnection();
-                    XElement entry = XDocument.Parse(new StreamReader(pipeServer).ReadToEnd()).Root;
-                    if (entry != null)
+                    try
                     {
-                        siteID = entry.Element("SiteID")?.Value;
-                        Boolean.TryParse(entry.Element("UserName")?.Attribute("base64")?.Value, out base64);
-                        userName = entry.Element("UserName")?.Value;
-                        provisionCode = entry.Element("ProvisionCode")?.Value;
+                        XElement entry = XDocument.Parse(new StreamReader(pipeServer).ReadToEnd()).Root;
+                        if (entry != null)
+                        {
+                            siteID = entry.Element("SiteID")?.Value;
+                            Boolean.TryParse(entry.Element("UserName")?.Attribute("base64")?.Value, out base64);
+                            userName = entry.Element("UserName")?.Value;
+                            provisionCode = entry.Element("ProvisionCode")?.Value;
+                        }
+                        received = true;
+                    }
+                    catch (XmlException e)
+                    {
+                        LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Invalid provisioning message on the pipe.\nException : " + e);
                     }
                     pipeServer.Disconnect();
 
                     return provisionCode;
                 });
+
+                // A message that could not be read provisions nothing; the pipe waits for the next one.
+                if (!received)
+                {
+                    continue;
+                }
 
                 SSID.ProcessSiteID(siteID, this.settings);
                 Provision(userName, provisionCode, base64);

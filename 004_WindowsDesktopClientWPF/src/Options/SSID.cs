@@ -28,28 +28,34 @@ namespace WindowsDesktopClientWPF.Options
 
             try
             {
-                Stream responseStream = request.GetResponse().GetResponseStream();
-
-                if (responseStream != null)
+                using (WebResponse response = request.GetResponse())
+                using (Stream responseStream = response.GetResponseStream())
                 {
-                    XElement responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
-
-                    XElement securityStringElement = responseElement?.Element("SSDetails");
-
-                    if (securityStringElement != null)
+                    if (responseStream != null)
                     {
-                        swivelSettings.Server = securityStringElement.Element("hostname")?.Value;
-                        swivelSettings.Port = securityStringElement.Element("port")?.Value;
-                        swivelSettings.Context = securityStringElement.Element("connectionType")?.Value;
-                        swivelSettings.SSL = securityStringElement.Element("usingSSL")?.Value == "YES";
-                        swivelSettings.PushSupport = securityStringElement.Element("pushSupport")?.Value == "YES";
-                        swivelSettings.LocalMode = securityStringElement.Element("local")?.Value == "YES";
-                        swivelSettings.AllowPin = securityStringElement.Element("pin")?.Value == "YES";
-                        swivelSettings.UseOath = securityStringElement.Element("oath")?.Value == "YES";
-                        swivelSettings.Update();
+                        XElement responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
+
+                        XElement securityStringElement = responseElement?.Element("SSDetails");
+
+                        if (securityStringElement != null)
+                        {
+                            swivelSettings.Server = securityStringElement.Element("hostname")?.Value;
+                            swivelSettings.Port = securityStringElement.Element("port")?.Value;
+                            swivelSettings.Context = securityStringElement.Element("connectionType")?.Value;
+                            swivelSettings.SSL = securityStringElement.Element("usingSSL")?.Value == "YES";
+                            swivelSettings.PushSupport = securityStringElement.Element("pushSupport")?.Value == "YES";
+                            swivelSettings.LocalMode = securityStringElement.Element("local")?.Value == "YES";
+                            swivelSettings.AllowPin = securityStringElement.Element("pin")?.Value == "YES";
+                            swivelSettings.UseOath = securityStringElement.Element("oath")?.Value == "YES";
+                            swivelSettings.Update();
+                            return true;
+                        }
                     }
                 }
-                return true;
+                // No server details came back, so there are no settings to go on with.
+                LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("The SSID server sent no server details.");
+                MessageBox.Show(Taskbar.GetTaskbar(), Resources.SSID_Error_Loading_Settings);
+                return false;
             }
             catch (Exception e)
             {
