@@ -10,7 +10,6 @@ using LoggerLibrary;
 using Utilities;
 using WindowsDesktopClientWPF.Options;
 using WindowsDesktopClientWPF.Properties;
-using Resources = WindowsDesktopClientWPF.Properties.Resources;
 
 #endregion
 
@@ -21,7 +20,7 @@ namespace WindowsDesktopClientWPF
 		/// </summary>
 		public partial class App
 		{
-				private static Mutex m;
+				private static Mutex mutex;
 				private const string COMPLETE64 = "complete2";
 				private const string PREFIX = "swivel:";
 
@@ -45,7 +44,7 @@ namespace WindowsDesktopClientWPF
 						}
 
 						bool instanceExists;
-						m = new Mutex(true, "SwivelTaskbar", out instanceExists);
+						mutex = new Mutex(true, "SwivelTaskbar", out instanceExists);
 						if (!instanceExists)
 						{
 								// Application already started so this is simply a provisioning command
@@ -75,7 +74,7 @@ namespace WindowsDesktopClientWPF
 								}
 						}
 
-						GC.KeepAlive(m);
+						GC.KeepAlive(mutex);
 
 
 						// Start Listening for Provisioning Messages
@@ -83,26 +82,26 @@ namespace WindowsDesktopClientWPF
 				}
 
 
-				private void Provision(string s)
+				private void Provision(string url)
 				{
 
-						if (s.StartsWith(PREFIX))
+						if (url.StartsWith(PREFIX))
 						{
-								s = s.Substring(PREFIX.Length);
+								url = url.Substring(PREFIX.Length);
 						}
 
-						var ss = s.Split('/');
-						if (ss.Length != 4)
+						var parts = url.Split('/');
+						if (parts.Length != 4)
 						{
 								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Error_InvalidURL);
 								return;
 						}
-						var provisionOpCode = ss[0];
+						var provisionOpCode = parts[0];
 						LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogDebug("Provision op code = " + provisionOpCode);
 						var base64 = COMPLETE64.Equals(provisionOpCode);
-						var siteId = ss[1];
-						var username = ss[2];
-						var code = ss[3];
+						var siteId = parts[1];
+						var username = parts[2];
+						var code = parts[3];
 						if (SSID.ProcessSiteID(siteId, SwivelSettings.Instance))
 						{
 								if (base64)
@@ -126,29 +125,29 @@ namespace WindowsDesktopClientWPF
 				/// <summary>
 				///     Called when running a secondary instance so the primary instance can provision
 				/// </summary>
-				/// <param name="s"></param>
+				/// <param name="url"></param>
 				/// <returns></returns>
-				private static string GetProvisionXml(string s)
+				private static string GetProvisionXml(string url)
 				{
 						Logger logger = LoggerManager.GetLogger(Settings.Default.LoggingLevel);
-						logger.LogDebug("GetProvisionXml called with argument " + s);
-						if (s.StartsWith(PREFIX))
+						logger.LogDebug("GetProvisionXml called with argument " + url);
+						if (url.StartsWith(PREFIX))
 						{
-								s = s.Substring(PREFIX.Length);
+								url = url.Substring(PREFIX.Length);
 						}
-						var ss = s.Split('/');
-						var length = ss.Length;
+						var parts = url.Split('/');
+						var length = parts.Length;
 						if (length < 4)
 						{
 								MessageBox.Show(WindowsDesktopClientWPF.Properties.Resources.Program_Error_InvalidURL);
 								return "";
 						}
-						var provisionOpCode = ss[length - 4];
+						var provisionOpCode = parts[length - 4];
 						logger.LogDebug("Provision op code = " + provisionOpCode);
 						var base64 = COMPLETE64.Equals(provisionOpCode) ? " base64='true'" : "";
-						var siteId = ss[length - 3];
-						var username = ss[length - 2];
-						var code = ss[length - 1];
+						var siteId = parts[length - 3];
+						var username = parts[length - 2];
+						var code = parts[length - 1];
 						var provisionXml = "<ProvisionXML><UserName" + base64 + ">" + SecurityElement.Escape(username) + "</UserName><SiteID>" + SecurityElement.Escape(siteId) + "</SiteID><ProvisionCode>" + SecurityElement.Escape(code) + "</ProvisionCode></ProvisionXML>";
 						logger.LogDebug("Provision command = " + provisionXml);
 						return provisionXml;

@@ -5,7 +5,6 @@ using System.Net;
 using System.Windows;
 using Utilities;
 using WindowsDesktopClientWPF.Properties;
-using Resources = WindowsDesktopClientWPF.Properties.Resources;
 
 namespace WindowsDesktopClientWPF
 {

@@ -69,7 +69,7 @@ namespace WindowsDesktopClientWPF {
 
 		#endregion
 
-		#region Constructars
+		#region Constructors
 
 		/// <inheritdoc />
 		/// <summary>
@@ -258,32 +258,32 @@ namespace WindowsDesktopClientWPF {
 		public void UpdateIcon() {
             // The shown count is StringCount - MaxOtcReached - 1. For example, 100 and 10 give
             // "89". If MaxOtcReached is at least StringCount, the count is negative, e.g. "-1".
-            int str = settings.StringCount - settings.MaxOtcReached;
-			str--;
-			CreateIcon1(str + "");
+            int count = settings.StringCount - settings.MaxOtcReached;
+			count--;
+			CreateIcon(count + "");
 		}
 
 		/// <summary>
 		/// Adding "str" into the icon.
 		/// </summary>
 		/// <param name="str">Number of Current Security String.</param>
-		private void CreateIcon1(string str) {
+		private void CreateIcon(string str) {
 			// The number is drawn on a fresh copy of the logo each time, so earlier numbers never
 			// pile up.
 			var bitmap = Properties.Resources.Swivel_logo.ToBitmap();
-			var gra = Graphics.FromImage(bitmap);
+			var graphics = Graphics.FromImage(bitmap);
 
 			var myFont = new Font("Arial Narrow", 18, System.Drawing.FontStyle.Regular);
 			var myBrush = new SolidBrush(System.Drawing.Color.Black);
 
-			gra.DrawString(str,
+			graphics.DrawString(str,
 			               myFont,
 			               myBrush,
 			               -4, -1);
 			
 			myFont.Dispose();
 			myBrush.Dispose();
-			gra.Dispose();
+			graphics.Dispose();
 			// Font, brush and graphics are disposed before this line. The icon is a copy that owns
 			// its handle, so the bitmap's icon handle, the bitmap and the icon it replaces are freed.
 			var iconHandle = bitmap.GetHicon();

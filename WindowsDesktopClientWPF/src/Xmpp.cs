@@ -22,7 +22,7 @@ namespace WindowsDesktopClientWPF
 
 		private static Push currentRequest;
 
-		private static BackgroundWorker push;
+		private static BackgroundWorker pushWorker;
 
 		private static BackgroundWorker connectWorker;
 
@@ -30,7 +30,7 @@ namespace WindowsDesktopClientWPF
 
 		private static string message;
 
-		private static string configkey;
+		private static string confKey;
 
 		public static void ClearCurrentRequest()
 		{
@@ -78,44 +78,44 @@ namespace WindowsDesktopClientWPF
 		private static void MessageEvent(object sender, EventArgs e)
 		{
 			LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogDebug("Push message received");
-			var sr = e as MessageEventArgs;
-			if (sr == null)
+			var messageArgs = e as MessageEventArgs;
+			if (messageArgs == null)
 			{
 				System.Console.WriteLine("No message received");
 			}
 			else
 			{
-				System.Console.WriteLine("Message received:" + sr.Message.Body);
-				XDocument xd;
+				System.Console.WriteLine("Message received:" + messageArgs.Message.Body);
+				XDocument document;
 				try
 				{
-					xd = XDocument.Parse(sr.Message.Body);
+					document = XDocument.Parse(messageArgs.Message.Body);
 				}
 				catch (XmlException exception)
 				{
 					LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Push message is not valid XML.\nException : " + exception);
 					return;
 				}
-				var swivelMessage = xd.Root;
+				var swivelMessage = document.Root;
 
 				if (swivelMessage != null)
 				{
-					configkey = swivelMessage.Element("confKey")?.Value;
+					confKey = swivelMessage.Element("confKey")?.Value;
 					message = swivelMessage.Element("msg")?.Value;
 				}
 
 				var request = currentRequest;
 				request?.Dispatcher.Invoke(() => request.Close());
 			}
-			push = new BackgroundWorker();
-			push.DoWork += PushDoWork;
-			push.RunWorkerCompleted += PushRunWorkerCompleted;
-			push.WorkerSupportsCancellation = true;
+			pushWorker = new BackgroundWorker();
+			pushWorker.DoWork += PushDoWork;
+			pushWorker.RunWorkerCompleted += PushRunWorkerCompleted;
+			pushWorker.WorkerSupportsCancellation = true;
 
 			// The worker starts on the UI thread, so that its completion builds the window there, and
 			// it carries this message's values, which the next message may overwrite meanwhile.
-			var values = new[] { message, configkey };
-			System.Windows.Application.Current.Dispatcher.Invoke(() => push.RunWorkerAsync(values));
+			var values = new[] { message, confKey };
+			System.Windows.Application.Current.Dispatcher.Invoke(() => pushWorker.RunWorkerAsync(values));
 
 		}
 

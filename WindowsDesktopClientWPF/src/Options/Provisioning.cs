@@ -379,7 +379,7 @@ namespace WindowsDesktopClientWPF.Options
                 bool base64 = false;
                 bool received = false;
 
-                string tempprovisionCode = await Task.Run(() =>
+                await Task.Run(() =>
                 {
                     pipeServer.WaitForConnection();
                     try
@@ -399,8 +399,6 @@ namespace WindowsDesktopClientWPF.Options
                         LoggerManager.GetLogger(Settings.Default.LoggingLevel).LogError("Invalid provisioning message on the pipe.\nException : " + e);
                     }
                     pipeServer.Disconnect();
-
-                    return provisionCode;
                 });
 
                 // A message that could not be read provisions nothing; the pipe waits for the next one.

@@ -35,18 +35,18 @@ namespace WindowsDesktopClientWPF.Options
                     {
                         XElement responseElement = XDocument.Parse(new StreamReader(responseStream).ReadToEnd()).Root;
 
-                        XElement securityStringElement = responseElement?.Element("SSDetails");
+                        XElement serverDetailsElement = responseElement?.Element("SSDetails");
 
-                        if (securityStringElement != null)
+                        if (serverDetailsElement != null)
                         {
-                            swivelSettings.Server = securityStringElement.Element("hostname")?.Value;
-                            swivelSettings.Port = securityStringElement.Element("port")?.Value;
-                            swivelSettings.Context = securityStringElement.Element("connectionType")?.Value;
-                            swivelSettings.SSL = securityStringElement.Element("usingSSL")?.Value == "YES";
-                            swivelSettings.PushSupport = securityStringElement.Element("pushSupport")?.Value == "YES";
-                            swivelSettings.LocalMode = securityStringElement.Element("local")?.Value == "YES";
-                            swivelSettings.AllowPin = securityStringElement.Element("pin")?.Value == "YES";
-                            swivelSettings.UseOath = securityStringElement.Element("oath")?.Value == "YES";
+                            swivelSettings.Server = serverDetailsElement.Element("hostname")?.Value;
+                            swivelSettings.Port = serverDetailsElement.Element("port")?.Value;
+                            swivelSettings.Context = serverDetailsElement.Element("connectionType")?.Value;
+                            swivelSettings.SSL = serverDetailsElement.Element("usingSSL")?.Value == "YES";
+                            swivelSettings.PushSupport = serverDetailsElement.Element("pushSupport")?.Value == "YES";
+                            swivelSettings.LocalMode = serverDetailsElement.Element("local")?.Value == "YES";
+                            swivelSettings.AllowPin = serverDetailsElement.Element("pin")?.Value == "YES";
+                            swivelSettings.UseOath = serverDetailsElement.Element("oath")?.Value == "YES";
                             swivelSettings.Update();
                             return true;
                         }
