@@ -50,9 +50,7 @@ namespace SavingLibrary
 
             // The text is produced with the current culture, and Get parses it with the current
             // culture as well, so both sides must run under the same culture.
-            string val = value.ToString();
-            SaveObject tempObj = new SaveObject(val, "int");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(value.ToString(), "int"));
         }
 
         public void AddBool(string key, bool value)
@@ -62,9 +60,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = value.ToString();
-            SaveObject tempObj = new SaveObject(val, "bool");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(value.ToString(), "bool"));
         }
 
         public void AddString(string key, string value)
@@ -74,9 +70,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = value;
-            SaveObject tempObj = new SaveObject(val, "string");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(value, "string"));
         }
 
         public void AddDateTime(string key, DateTime value)
@@ -87,9 +81,7 @@ namespace SavingLibrary
             }
 
             // The round-trip format keeps fractions of a second and the kind.
-            string val = value.ToString("o");
-            SaveObject tempObj = new SaveObject(val, "DateTime");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(value.ToString("o"), "DateTime"));
         }
 
         public void AddDouble(string key, double value)
@@ -99,9 +91,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = value.ToString();
-            SaveObject tempObj = new SaveObject(val, "double");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(value.ToString(), "double"));
         }
 
         public void AddIntArray(string key, int[] value)
@@ -113,9 +103,7 @@ namespace SavingLibrary
 
             // Elements are joined with "%£*", so {1, 2, 3} becomes "1%£*2%£*3", and Get splits on
             // that same marker.
-            string val = string.Join("%£*", value).ToString();
-            SaveObject tempObj = new SaveObject(val, "intArray");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(string.Join("%£*", value), "intArray"));
         }
 
         public void AddBoolArray(string key, bool[] value)
@@ -125,9 +113,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = string.Join("%£*", value).ToString();
-            SaveObject tempObj = new SaveObject(val, "boolArray");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(string.Join("%£*", value), "boolArray"));
         }
 
         public void AddStringArray(string key, string[] value)
@@ -139,9 +125,7 @@ namespace SavingLibrary
 
             // Unlike the other lists, string elements may be empty, and Get keeps those empty
             // entries when it splits.
-            string val = string.Join("%£*", value);
-            SaveObject tempObj = new SaveObject(val, "stringArray");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(string.Join("%£*", value), "stringArray"));
         }
 
         public void AddDateTimeArray(string key, DateTime[] value)
@@ -151,9 +135,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = string.Join("%£*", value.Select(x => x.ToString("o")));
-            SaveObject tempObj = new SaveObject(val, "DateTimeArray");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(string.Join("%£*", value.Select(x => x.ToString("o"))), "DateTimeArray"));
         }
 
         public void AddDoubleArray(string key, double[] value)
@@ -163,9 +145,7 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Already_Exists, key);
             }
 
-            string val = string.Join("%£*", value).ToString();
-            SaveObject tempObj = new SaveObject(val, "doubleArray");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(string.Join("%£*", value), "doubleArray"));
         }
 
 
@@ -178,9 +158,7 @@ namespace SavingLibrary
 
             // Each pair is written as "key=value", so {a:1, b:2} becomes "a=1%£*b=2", and Get
             // splits each part on '=' to rebuild the pair.
-            string val = string.Join("%£*", value.Select(x => x.Key + "=" + x.Value));
-            SaveObject tempObj = new SaveObject(val, "stringDictionary");
-            list.Add(key, tempObj);
+            list.Add(key, new SaveObject(string.Join("%£*", value.Select(x => x.Key + "=" + x.Value)), "stringDictionary"));
         }
 
         /// <summary>
@@ -194,13 +172,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = value.ToString();
-            // SaveObject is a class, so the fields are changed in place and the assignment back
-            // stores the same reference.
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = value.ToString();
             tempObj.type = "int";
-            list[key] = tempObj;
         }
 
         public void EditBool(string key, bool value)
@@ -210,11 +184,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = value.ToString();
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = value.ToString();
             tempObj.type = "bool";
-            list[key] = tempObj;
         }
 
         public void EditString(string key, string value)
@@ -224,11 +196,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = value;
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = value;
             tempObj.type = "string";
-            list[key] = tempObj;
         }
 
         public void EditDateTime(string key, DateTime value)
@@ -238,11 +208,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = value.ToString("o");
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = value.ToString("o");
             tempObj.type = "DateTime";
-            list[key] = tempObj;
         }
 
         public void EditDouble(string key, double value)
@@ -252,11 +220,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = value.ToString();
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = value.ToString();
             tempObj.type = "double";
-            list[key] = tempObj;
         }
 
         public void EditIntArray(string key, int[] value)
@@ -266,11 +232,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = string.Join("%£*", value).ToString();
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = string.Join("%£*", value);
             tempObj.type = "intArray";
-            list[key] = tempObj;
         }
 
         public void EditBoolArray(string key, bool[] value)
@@ -280,11 +244,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = string.Join("%£*", value).ToString();
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = string.Join("%£*", value);
             tempObj.type = "boolArray";
-            list[key] = tempObj;
         }
 
         public void EditStringArray(string key, string[] value)
@@ -294,11 +256,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = string.Join("%£*", value);
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = string.Join("%£*", value);
             tempObj.type = "stringArray";
-            list[key] = tempObj;
         }
 
         public void EditDateTimeArray(string key, DateTime[] value)
@@ -308,11 +268,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = string.Join("%£*", value.Select(x => x.ToString("o")));
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = string.Join("%£*", value.Select(x => x.ToString("o")));
             tempObj.type = "DateTimeArray";
-            list[key] = tempObj;
         }
 
         public void EditDoubleArray(string key, double[] value)
@@ -322,11 +280,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = string.Join("%£*", value).ToString();
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = string.Join("%£*", value);
             tempObj.type = "doubleArray";
-            list[key] = tempObj;
         }
 
         public void EditDictionary(string key, Dictionary<string, string> value)
@@ -336,11 +292,9 @@ namespace SavingLibrary
                 throw new ArgumentException(SavingLibrary.Properties.Resources.Exception_Key_Not_Found, key);
             }
 
-            string val = string.Join("%£*", value.Select(x => x.Key + "=" + x.Value));
             SaveObject tempObj = list[key];
-            tempObj.value = val;
+            tempObj.value = string.Join("%£*", value.Select(x => x.Key + "=" + x.Value));
             tempObj.type = "stringDictionary";
-            list[key] = tempObj;
         }
 
         /// <summary>
@@ -349,10 +303,8 @@ namespace SavingLibrary
         /// </summary>
         private void LoadItem(string key, string newValue)
         {
-            string val = newValue;
             SaveObject tempObj = list[key];
-            tempObj.value = val;
-            list[key] = tempObj;
+            tempObj.value = newValue;
         }
 
 
@@ -394,10 +346,10 @@ namespace SavingLibrary
                 case "doubleArray":
                     return Array.ConvertAll(objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries), double.Parse);
                 case "stringDictionary":
-                    string[] test = objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] parts = objGet.value.Split(new[] { "%£*" }, StringSplitOptions.RemoveEmptyEntries);
                     // split[0] and split[1] take the text before and after the first '='; anything
                     // after a second '=' is dropped, and a duplicate key throws in ToDictionary.
-                    return test.Select(part => part.Split('='))
+                    return parts.Select(part => part.Split('='))
                                .ToDictionary(split => split[0], split => split[1]);
             }
 
