@@ -99,7 +99,7 @@ namespace LoggerLibrary
             // The file name comes from the oldest queued entry, so one flush writes every drained
             // entry into that entry's daily file (Log.yyyy-MM-dd.log), even entries stamped after
             // midnight.
-            using (var s =
+            using (var writer =
                 new StreamWriter(
                     $"{Location}\\Log.{data.When.Year:0000}-{data.When.Month:00}-{data.When.Day:00}.log", true))
             {
@@ -111,8 +111,8 @@ namespace LoggerLibrary
                     // A message logged without arguments is written as it is, braces and all.
                     var text = logData.Args?.Length > 0 ? string.Format(logData.Message, logData.Args) : logData.Message;
                     var message = $"{logData.When:s} - {logData.Level} - {text}\n";
-                    s.Write(message);
-                    s.Write(Environment.NewLine);
+                    writer.Write(message);
+                    writer.Write(Environment.NewLine);
                 }
             }
         }

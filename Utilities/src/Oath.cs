@@ -111,7 +111,7 @@ namespace Utilities
                 movingCounter >>= 8;
             }
 
-            var hash = HmacSha(StringToHex(Seed), counter);
+            var hash = HmacSha(HexToBytes(Seed), counter);
 
             // The low 4 bits of the last hash byte pick the offset (0..15), so offset + 3 is at
             // most 18 and stays inside both the 20-byte SHA-1 and 32-byte SHA-256 hashes.
@@ -154,7 +154,7 @@ namespace Utilities
             }
         }
 
-        private static byte[] StringToHex(string hexInputString)
+        private static byte[] HexToBytes(string hexInputString)
         {
             // Two hex characters make one byte, and an odd trailing character is ignored; a
             // non-hex pair raises OathException with BAD_TOKEN_SEED.
@@ -190,7 +190,7 @@ namespace Utilities
 
     internal class OathException : Exception
     {
-        public OathException(string badTokenSeed) : base(badTokenSeed)
+        public OathException(string message) : base(message)
         {
         }
     }
