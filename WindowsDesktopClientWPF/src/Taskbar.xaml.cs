@@ -7,7 +7,6 @@ using Hardcodet.Wpf.TaskbarNotification;
 using WindowsDesktopClientWPF.Options;
 using WindowsDesktopClientWPF.Properties;
 using Utilities;
-using Image = System.Drawing.Image;
 
 namespace WindowsDesktopClientWPF {
 	
@@ -315,7 +314,7 @@ namespace WindowsDesktopClientWPF {
 				//Apply Current Security String to Icon.
 				UpdateIcon();
 
-				//Read and process Policies, save them into 5 different boo/string variable 
+				//Read and process Policies, save them into 5 different bool/string variables
 				ProcessPolicies();
 
 				//Hide or Show MenuItem by Policies setting.
@@ -328,7 +327,7 @@ namespace WindowsDesktopClientWPF {
 		}
 
 		/// <summary>
-		/// Read and process Policies, save them into 5 different boo/string variable 
+		/// Read and process Policies, save them into 5 different bool/string variables
 		/// </summary>
 		private void ProcessPolicies() {
 			// These values are a snapshot. Later changes to settings take effect only when
